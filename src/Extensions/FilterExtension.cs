@@ -19,7 +19,7 @@ namespace IxvoLio.Abp.LowCode.Extensions
             // so the caller's value is what these compare against.
             return operation switch
             {
-                Operation.Equal => ConditionalType.Equal,
+                Operation.Equals => ConditionalType.Equal,
                 Operation.NotEqual => ConditionalType.NoEqual,
                 Operation.LessThan => ConditionalType.LessThan,
                 Operation.GreaterThan => ConditionalType.GreaterThan,

@@ -369,8 +369,8 @@ namespace IxvoLio.Abp.LowCode.Repositories
                 var ndata = await FormatAndVerifyInputDataAsync(table.Fields, data, oldData).ConfigureAwait(false);
                 if (add)
                 {
-                    // The reported id is the generated one, and TryAdd does not replace an "ID"
-                    // that the formatted input already holds.
+                    // TryAdd does not replace an "ID" that the formatted input already holds, so
+                    // the reported id is read back from ndata, as it was written.
                     string insertId = _generator.Create().ToString();
                     ndata.TryAdd("ID", insertId);
                     ndata.TryAdd("CREATIONTIME", DateTime.Now);
@@ -378,7 +378,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     int isert = await _sugarClient.Insertable<Dictionary<string, object>>(ndata).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
 
                     // The message means "insert failed".
-                    return new DataMergeResult { Status = isert > 0 ? DataMergeStatus.Add : DataMergeStatus.Faild, Data = insertId, Message = isert > 0 ? string.Empty : "新增失败" };
+                    return new DataMergeResult { Status = isert > 0 ? DataMergeStatus.Add : DataMergeStatus.Faild, Data = ndata["ID"].ToString(), Message = isert > 0 ? string.Empty : "新增失败" };
                 }
                 else
                 {
@@ -836,7 +836,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     foreach (Match match in Regex.Matches(expression, Core.LowCodeConsts.DataRuleParameterPattern))
                     {
                         var parameter = match.Value.Replace("${", "").Replace("}", "").ToUpper();
-                        expression = expression.Replace("${" + parameter + "}", parameter);
+                        expression = expression.Replace(match.Value, parameter);
                     }
 
                     if (await _dynamicEval.Eval<bool>(expression, dicDynamicInputs.Values).ConfigureAwait(false))
@@ -881,7 +881,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                         foreach (Match match in Regex.Matches(expression, Core.LowCodeConsts.DataRuleParameterPattern))
                         {
                             var field1 = match.Value.Replace("${", "").Replace("}", "").ToUpper();
-                            expression = expression.Replace("${" + field1 + "}", field1);
+                            expression = expression.Replace(match.Value, field1);
                         }
 
                         var value = await _dynamicEval.Eval(expression, dataInput.Type, dicDynamicInputs.Values).ConfigureAwait(false);

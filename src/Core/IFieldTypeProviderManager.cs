@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace IxvoLio.Abp.LowCode.Core
+{
+    public interface IFieldTypeProviderManager
+    {
+        IReadOnlyList<FieldTypeProvider> Providers { get; }
+    }
+}

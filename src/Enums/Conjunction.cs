@@ -1,0 +1,8 @@
+namespace IxvoLio.Abp.LowCode.Enums
+{
+    public enum Conjunction
+    {
+        And,
+        Or
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxvoLio.Abp.LowCode.Enums
+{
+    public enum DataMergeStatus
+    {
+        Add,
+        Cover,
+        Exist,
+        Faild
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxvoLio.Abp.LowCode.Enums
+{
+    public enum DataRuleType
+    {
+        Required,
+        Validate,
+        Calculate
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxvoLio.Abp.LowCode.Enums
+{
+    public enum ImportRepeat
+    {
+        Cover,
+        UnCover
+    }
+}
