@@ -133,7 +133,10 @@ namespace IxvoLio.Abp.LowCode.Tests
 
             Assert.Null(await _fixture.Repository.GetAsync(tableId, ids[0]));
             Assert.Equal(0, await _fixture.Repository.GetCountAsync(tableId));
-            Assert.Empty(await NamesAsync(tableId, Where(Condition("Name", Operation.Equals, "ann"), Condition("Name", Operation.Equals, "bob", Conjunction.Or))));
+            // The ISDELETED condition holds beside groups joined by Or.
+            var filter = Where(Condition("Name", Operation.Equals, "ann"));
+            filter.Query.Add(new QueryGroup { Conjunction = Conjunction.Or, Fields = { Condition("Name", Operation.Equals, "bob") } });
+            Assert.Empty(await NamesAsync(tableId, filter));
         }
 
         [Fact]
