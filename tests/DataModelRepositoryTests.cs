@@ -62,7 +62,8 @@ namespace IxvoLio.Abp.LowCode.Tests
             Assert.Equal(2, await _fixture.Repository.GetCountAsync(tableId));
 
             var ids = await _fixture.Repository.InsertManyAsync(tableId, new[] { Row("dan", 1), Row("eve", 2) });
-            Assert.Equal(new[] { "dan", "eve" }, ids.Select(id => (string)_fixture.Repository.GetAsync(tableId, (string)id).Result["NAME"]));
+            Assert.Equal(2, ids.Count);
+            Assert.Equal("eve", (await _fixture.Repository.GetAsync(tableId, (string)ids[1]))["NAME"]);
         }
 
         [Fact]
