@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
+using IxvoLio.Abp.Extenssions;
 using IxvoLio.Abp.LowCode.Enums;
 
 namespace IxvoLio.Abp.LowCode.Core
@@ -10,7 +11,7 @@ namespace IxvoLio.Abp.LowCode.Core
     {
         public FieldTypeProvider(FieldType fieldType, Type csType)
         {
-            Id = (int)fieldType;
+            Id = fieldType.ToInt();
             CsType = csType;
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IxvoLio.Abp.LowCode.Entities;
+using IxvoLio.Abp.Extenssions;
 using IxvoLio.Abp.LowCode.Enums;
 
 namespace IxvoLio.Abp.LowCode.Core
@@ -17,17 +18,17 @@ namespace IxvoLio.Abp.LowCode.Core
         /// </summary>
         public static readonly List<Field> ExtendFields = new List<Field>
         {
-            new Field { Code = "ID", Name = "ID", FieldType = (int)FieldType.String, IsPrimary = true },
-            new Field { Code = "CREATIONTIME", Name = "CREATIONTIME", FieldType = (int)FieldType.Date },
-            new Field { Code = "CREATORID", Name = "CREATORID", FieldType = (int)FieldType.String },
-            new Field { Code = "LASTMODIFICATIONTIME", Name = "LASTMODIFICATIONTIME", FieldType = (int)FieldType.Date },
-            new Field { Code = "LASTMODIFIERID", Name = "LASTMODIFIERID", FieldType = (int)FieldType.String },
-            new Field { Code = "ISDELETED", Name = "ISDELETED", FieldType = (int)FieldType.Boolean, DefaultValue = "0" },
-            new Field { Code = "DELETIONTIME", Name = "DELETIONTIME", FieldType = (int)FieldType.Date },
-            new Field { Code = "DELETERID", Name = "DELETERID", FieldType = (int)FieldType.String },
-            new Field { Code = "ADAPTER", Name = "ADAPTER", FieldType = (int)FieldType.String },
-            new Field { Code = "ADAPTERFKID", Name = "ADAPTERFKID", FieldType = (int)FieldType.String },
-            new Field { Code = "OWNER", Name = "OWNER", FieldType = (int)FieldType.String },
+            new Field { Code = "ID", Name = "ID", FieldType = FieldType.String.ToInt(), IsPrimary = true },
+            new Field { Code = "CREATIONTIME", Name = "CREATIONTIME", FieldType = FieldType.Date.ToInt() },
+            new Field { Code = "CREATORID", Name = "CREATORID", FieldType = FieldType.String.ToInt() },
+            new Field { Code = "LASTMODIFICATIONTIME", Name = "LASTMODIFICATIONTIME", FieldType = FieldType.Date.ToInt() },
+            new Field { Code = "LASTMODIFIERID", Name = "LASTMODIFIERID", FieldType = FieldType.String.ToInt() },
+            new Field { Code = "ISDELETED", Name = "ISDELETED", FieldType = FieldType.Boolean.ToInt(), DefaultValue = "0" },
+            new Field { Code = "DELETIONTIME", Name = "DELETIONTIME", FieldType = FieldType.Date.ToInt() },
+            new Field { Code = "DELETERID", Name = "DELETERID", FieldType = FieldType.String.ToInt() },
+            new Field { Code = "ADAPTER", Name = "ADAPTER", FieldType = FieldType.String.ToInt() },
+            new Field { Code = "ADAPTERFKID", Name = "ADAPTERFKID", FieldType = FieldType.String.ToInt() },
+            new Field { Code = "OWNER", Name = "OWNER", FieldType = FieldType.String.ToInt() },
         };
     }
 }
