@@ -172,7 +172,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
 
             string tableName = await _tableRepository.GetBuildTableNameAsync(table, cancellationToken).ConfigureAwait(false);
 
-            var dc = new List<Dictionary<string, object>>();
+            var rows = new List<Dictionary<string, object>>();
             foreach (var item in list)
             {
                 var ndata = await FormatAndVerifyInputDataAsync(table.Fields, item).ConfigureAwait(false);
@@ -180,12 +180,12 @@ namespace IxvoLio.Abp.LowCode.Repositories
                 ndata.TryAdd("CREATIONTIME", _clock.Now);
                 ndata.TryAdd("ISDELETED", false);
                 if (_currentUser.Id != null) ndata.TryAdd("CREATORID", _currentUser.Id.Value.ToString());
-                dc.Add(ndata);
+                rows.Add(ndata);
             }
             int results = 0;
             // One Insertable over the whole list. The count comes from the database for the batch
             // as a whole.
-            int insertCount = await _sugarClient.Insertable<Dictionary<string, object>>(dc).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
+            int insertCount = await _sugarClient.Insertable<Dictionary<string, object>>(rows).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
             results += insertCount;
 
             return results;
@@ -375,10 +375,10 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     ndata.TryAdd("ID", insertId);
                     ndata.TryAdd("CREATIONTIME", DateTime.Now);
                     if (_currentUser.Id != null) ndata.TryAdd("CREATORID", _currentUser.Id.Value.ToString());
-                    int isert = await _sugarClient.Insertable<Dictionary<string, object>>(ndata).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
+                    int insertCount = await _sugarClient.Insertable<Dictionary<string, object>>(ndata).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
 
                     // The message means "insert failed".
-                    return new DataMergeResult { Status = isert > 0 ? DataMergeStatus.Add : DataMergeStatus.Faild, Data = ndata["ID"].ToString(), Message = isert > 0 ? string.Empty : "新增失败" };
+                    return new DataMergeResult { Status = insertCount > 0 ? DataMergeStatus.Add : DataMergeStatus.Faild, Data = ndata["ID"].ToString(), Message = insertCount > 0 ? string.Empty : "新增失败" };
                 }
                 else
                 {
@@ -783,8 +783,8 @@ namespace IxvoLio.Abp.LowCode.Repositories
             foreach (var item in fieldDic)
             {
                 var fieldName = item.Key;
-                var fieldValue = item.Value;
-                var fieldTypeProvider = _fieldTypeProviderManager.Providers.FirstOrDefault(x => x.Id == fieldValue.FieldType);
+                var field = item.Value;
+                var fieldTypeProvider = _fieldTypeProviderManager.Providers.FirstOrDefault(x => x.Id == field.FieldType);
 
                 foreach (var d in data)
                 {
@@ -880,8 +880,8 @@ namespace IxvoLio.Abp.LowCode.Repositories
                         var expression = datarule.Expression;
                         foreach (Match match in Regex.Matches(expression, Core.LowCodeConsts.DataRuleParameterPattern))
                         {
-                            var field1 = match.Value.Replace("${", "").Replace("}", "").ToUpper();
-                            expression = expression.Replace(match.Value, field1);
+                            var parameter = match.Value.Replace("${", "").Replace("}", "").ToUpper();
+                            expression = expression.Replace(match.Value, parameter);
                         }
 
                         var value = await _dynamicEval.Eval(expression, dataInput.Type, dicDynamicInputs.Values).ConfigureAwait(false);
