@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection.Emit;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,7 +15,6 @@ using IxvoLio.Abp.Extenssions;
 using Volo.Abp.Timing;
 using Volo.Abp.Guids;
 using System.Data;
-using IxvoLio.Abp.LowCode.Repositories;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Users;
 using Volo.Abp;
@@ -182,13 +180,9 @@ namespace IxvoLio.Abp.LowCode.Repositories
                 if (_currentUser.Id != null) ndata.TryAdd("CREATORID", _currentUser.Id.Value.ToString());
                 rows.Add(ndata);
             }
-            int results = 0;
             // One Insertable over the whole list. The count comes from the database for the batch
             // as a whole.
-            int insertCount = await _sugarClient.Insertable<Dictionary<string, object>>(rows).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
-            results += insertCount;
-
-            return results;
+            return await _sugarClient.Insertable<Dictionary<string, object>>(rows).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -371,8 +365,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                 {
                     // TryAdd does not replace an "ID" that the formatted input already holds, so
                     // the reported id is read back from ndata, as it was written.
-                    string insertId = _generator.Create().ToString();
-                    ndata.TryAdd("ID", insertId);
+                    ndata.TryAdd("ID", _generator.Create().ToString());
                     ndata.TryAdd("CREATIONTIME", DateTime.Now);
                     if (_currentUser.Id != null) ndata.TryAdd("CREATORID", _currentUser.Id.Value.ToString());
                     int insertCount = await _sugarClient.Insertable<Dictionary<string, object>>(ndata).AS(tableName).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
@@ -548,10 +541,9 @@ namespace IxvoLio.Abp.LowCode.Repositories
 
             string tableName = await _tableRepository.GetBuildTableNameAsync(tableId, cancellationToken).ConfigureAwait(false);
             var queryable = _sugarClient.Queryable<object>().AS(tableName);
-            int dataCount = await queryable
+            return await queryable
                    .Where(await _filterGroupToConditionalModel.Resolve(filterResult.Query).ConfigureAwait(false))
                    .CountAsync(cancellationToken).ConfigureAwait(false);
-            return dataCount;
         }
 
         public async Task<object> GetAverageAsync(Guid tableId, string field, Filter? filter = null, CancellationToken cancellationToken = default)
@@ -568,8 +560,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
             // result. Any other shape gives null.
             if (result != null)
             {
-                var dic = (result as IDictionary<string, object>);
-                return dic?.Values.FirstOrDefault();
+                return (result as IDictionary<string, object>)?.Values.FirstOrDefault();
             }
             return null;
         }
@@ -586,8 +577,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     .ConfigureAwait(false);
             if (result != null)
             {
-                var dic = (result as IDictionary<string, object>);
-                return dic?.Values.FirstOrDefault();
+                return (result as IDictionary<string, object>)?.Values.FirstOrDefault();
             }
             return null;
         }
@@ -604,8 +594,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     .ConfigureAwait(false);
             if (result != null)
             {
-                var dic = (result as IDictionary<string, object>);
-                return dic?.Values.FirstOrDefault();
+                return (result as IDictionary<string, object>)?.Values.FirstOrDefault();
             }
             return null;
         }
@@ -623,8 +612,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                    .ConfigureAwait(false);
             if (result != null)
             {
-                var dic = (result as IDictionary<string, object>);
-                return dic?.Values.FirstOrDefault();
+                return (result as IDictionary<string, object>)?.Values.FirstOrDefault();
             }
             return null;
         }
@@ -833,7 +821,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     var expression = rule.Expression;
                     // Each ${name} placeholder in the expression is replaced by the bare
                     // upper-cased name, so it refers to the input of that name.
-                    foreach (Match match in Regex.Matches(expression, Core.LowCodeConsts.DataRuleParameterPattern))
+                    foreach (Match match in Regex.Matches(expression, LowCodeConsts.DataRuleParameterPattern))
                     {
                         var parameter = match.Value.Replace("${", "").Replace("}", "").ToUpper();
                         expression = expression.Replace(match.Value, parameter);
@@ -878,7 +866,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
                     foreach (var datarule in datarules)
                     {
                         var expression = datarule.Expression;
-                        foreach (Match match in Regex.Matches(expression, Core.LowCodeConsts.DataRuleParameterPattern))
+                        foreach (Match match in Regex.Matches(expression, LowCodeConsts.DataRuleParameterPattern))
                         {
                             var parameter = match.Value.Replace("${", "").Replace("}", "").ToUpper();
                             expression = expression.Replace(match.Value, parameter);
