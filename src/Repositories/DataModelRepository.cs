@@ -105,10 +105,10 @@ namespace IxvoLio.Abp.LowCode.Repositories
                         DecimalDigits = field.FieldType == FieldTypeExtenssion.ToInt(FieldType.Date) ? field.Scale ?? 4 : 0
                     };
 
-                    // Provider id 1 is given a list of per-database large-text column types
+                    // The Text provider is given a list of per-database large-text column types
                     // instead of a sized varchar. SqlSugar picks the one that fits the connected
                     // database.
-                    if (fieldProvider.Id == 1) propertyInfo.ColumnDataType = "varcharmax,longtext,text,clob";
+                    if (fieldProvider.Id == FieldTypeExtenssion.ToInt(FieldType.Text)) propertyInfo.ColumnDataType = "varcharmax,longtext,text,clob";
                     tableBuilder.CreateProperty(field.Code.ToUpper(), fieldProvider.CsType, propertyInfo);
 
                 }
