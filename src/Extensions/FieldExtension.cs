@@ -20,7 +20,7 @@ namespace IxvoLio.Abp.LowCode.Extensions
         /// Gives each query field, in the groups and their nested groups, the CsType of the field
         /// whose Code its Name matches, ignoring case.
         /// </summary>
-        public static void FromAt(this List<QueryGroup> groups, List<Field> fields, IEnumerable<FieldTypeProvider> providers)
+        public static void Format(this List<QueryGroup> groups, List<Field> fields, IEnumerable<FieldTypeProvider> providers)
         {
             foreach (var group in groups)
             {
@@ -30,7 +30,7 @@ namespace IxvoLio.Abp.LowCode.Extensions
                     var provider = providers.FirstOrDefault(x => x.Id == field?.FieldType);
                     if (provider != null) queryField.CsType = provider.CsType;
                 }
-                group.Groups.FromAt(fields, providers);
+                group.Groups.Format(fields, providers);
             }
         }
     }

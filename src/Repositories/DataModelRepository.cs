@@ -726,7 +726,7 @@ namespace IxvoLio.Abp.LowCode.Repositories
             queryFields.Add(new QueryField { Conjunction = Conjunction.And, Name = "ISDELETED", Operation = Operation.Equals, CsType = typeof(bool), Value = "false" });
             filter.Query.Add(new QueryGroup() { Conjunction = Conjunction.And, Fields = queryFields });
 
-            filter.Query.FromAt(fields, _fieldTypeProviderManager.Providers);
+            filter.Query.Format(fields, _fieldTypeProviderManager.Providers);
 
             return filter;
         }
