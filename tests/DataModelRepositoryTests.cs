@@ -6,7 +6,7 @@ using static IxvoLio.Abp.LowCode.Tests.LowCodeFixture;
 namespace IxvoLio.Abp.LowCode.Tests
 {
     /// <summary>
-    /// One test a job of IDataModelRepository.
+    /// The operations of IDataModelRepository, each through the application.
     /// </summary>
     [Collection("LowCode")]
     public class DataModelRepositoryTests

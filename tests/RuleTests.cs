@@ -7,7 +7,7 @@ using static IxvoLio.Abp.LowCode.Tests.LowCodeFixture;
 namespace IxvoLio.Abp.LowCode.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on: filter operations, data rules, conversion and groups.
+    /// The rules under the repository: filter operations, data rules, conversion and groups.
     /// </summary>
     [Collection("LowCode")]
     public class RuleTests
