@@ -76,6 +76,10 @@ namespace IxvoLio.Abp.LowCode.Tests
             var row = await _fixture.Repository.GetAsync(tableId, id);
             Assert.Equal("bob", row["NAME"]);
             Assert.NotNull(row["LASTMODIFICATIONTIME"]);
+            // A partial update keeps the stored Name and recomputes Total from the stored Amount.
+            Assert.Equal(1, await _fixture.Repository.UpdateAsync(tableId, id, new Dictionary<string, object> { ["Qty"] = 3 }));
+            row = await _fixture.Repository.GetAsync(tableId, id);
+            Assert.Equal(("bob", 6m), ((string)row["NAME"], (decimal)row["TOTAL"]));
             Assert.Equal(0, await _fixture.Repository.UpdateAsync(tableId, "missing", Row("cid", 3)));
         }
 
@@ -125,14 +129,18 @@ namespace IxvoLio.Abp.LowCode.Tests
         public async Task Deletes_HideRowsFromEveryRead()
         {
             var tableId = await _fixture.NewTableAsync();
-            var ids = (await _fixture.Repository.InsertManyAsync(tableId, new[] { Row("ann", 1), Row("bob", 2), Row("cid", 3) })).Cast<string>().ToList();
+            var annId = (string)await _fixture.Repository.InsertAsync(tableId, Row("ann", 1));
+            var child = Row("bob", 2);
+            child["ADAPTERFKID"] = annId;
+            await _fixture.Repository.InsertManyAsync(tableId, new[] { child, Row("cid", 3) });
 
-            Assert.Equal(1, await _fixture.Repository.DeleteAsync(tableId, ids[0]));
-            Assert.Equal(0, await _fixture.Repository.DeleteAsync(tableId, ids[0]));
-            Assert.Equal(1, await _fixture.Repository.DeleteByParentIdAsync(tableId, ids[1]));
+            Assert.Equal(1, await _fixture.Repository.DeleteAsync(tableId, annId));
+            Assert.Equal(0, await _fixture.Repository.DeleteAsync(tableId, annId));
+            // The rows that reference the parent in ADAPTERFKID are deleted.
+            Assert.Equal(1, await _fixture.Repository.DeleteByParentIdAsync(tableId, annId));
             Assert.Equal(1, await _fixture.Repository.DeleteByFilterAsync(tableId, Where(Condition("Name", Operation.Equals, "cid"))));
 
-            Assert.Null(await _fixture.Repository.GetAsync(tableId, ids[0]));
+            Assert.Null(await _fixture.Repository.GetAsync(tableId, annId));
             Assert.Equal(0, await _fixture.Repository.GetCountAsync(tableId));
             // The ISDELETED condition holds beside groups joined by Or.
             var filter = Where(Condition("Name", Operation.Equals, "ann"));

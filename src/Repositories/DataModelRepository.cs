@@ -246,9 +246,9 @@ namespace IxvoLio.Abp.LowCode.Repositories
             var updateable = _sugarClient.Updateable<object>().AS(tableName);
             var conditionalmodels = await _filterGroupToConditionalModel.Resolve(filter.Query).ConfigureAwait(false);
             var updateTemp = updateable.Where(conditionalmodels);
-            // Each formatted key becomes a SET column. A field with a calculate rule but no input
-            // value is present with null (see FormatAndVerifyInputDataAsync), so it is written as
-            // NULL.
+            // Each formatted key becomes a SET column. A field with a calculate rule is computed
+            // with the stored values of the fields missing from the input (see
+            // FormatAndVerifyInputDataAsync).
             updateTemp = ndata.Aggregate(updateTemp, (current, item) => current.SetColumns(item.Key, item.Value));
             return await updateTemp.ExecuteCommandAsync(cancellationToken).ConfigureAwait(false);
         }
@@ -429,15 +429,15 @@ namespace IxvoLio.Abp.LowCode.Repositories
             {
                 new QueryGroup { Fields = new List<QueryField>()
                 {
-                    new QueryField { Conjunction = Conjunction.And, Name = "ID", Operation = Operation.Equals, CsType = typeof(string), Value = parentId },
+                    new QueryField { Conjunction = Conjunction.And, Name = "ADAPTERFKID", Operation = Operation.Equals, CsType = typeof(string), Value = parentId },
                 } }
             }, cancellationToken).ConfigureAwait(false);
         }
 
         public Task<int> DeleteByFilterAsync(Guid tableId, Filter filter = null, CancellationToken cancellationToken = default)
         {
-            // The filter must not be null here, because its Query is passed on directly.
-            return DeleteAsync(tableId, filter.Query, cancellationToken);
+            // With a null filter, only the ISDELETED condition remains, so every live row is deleted.
+            return DeleteAsync(tableId, filter?.Query, cancellationToken);
         }
 
         /// <summary>
@@ -797,10 +797,12 @@ namespace IxvoLio.Abp.LowCode.Repositories
                 }
 
                 // Only non-null typed values become inputs to rule expressions. Rules therefore
-                // cannot see untyped or null fields.
-                if (dic.ContainsKey(fieldName) && dic[fieldName] != null && fieldTypeProvider != null)
+                // cannot see untyped or null fields. On updates, a field missing from the input
+                // gives the row's stored value to the rules.
+                var input = dic.ContainsKey(fieldName) ? dic[fieldName] : oldData?.GetOrDefault(fieldName);
+                if (input != null && fieldTypeProvider != null)
                 {
-                    dicDynamicInputs.Add(fieldName, new DynamicData(fieldName, fieldTypeProvider.CsType, dic[fieldName]));
+                    dicDynamicInputs.Add(fieldName, new DynamicData(fieldName, fieldTypeProvider.CsType, input));
                 }
             }
 
@@ -858,9 +860,9 @@ namespace IxvoLio.Abp.LowCode.Repositories
                 // it. On updates, that null is written to the column.
                 if (datarules.Any()) dic.TryAdd(fieldName, null);
 
-                // A field is calculated only when it had a non-null typed input itself. The
-                // computed value goes into the output map but not into the rule inputs, so later
-                // calculations still see the original input values.
+                // A field is calculated only when it had a non-null typed input or stored value.
+                // The computed value goes into the output map but not into the rule inputs, so
+                // later calculations still see the original input values.
                 if (dicDynamicInputs.TryGetValue(fieldName, out var dataInput))
                 {
                     foreach (var datarule in datarules)

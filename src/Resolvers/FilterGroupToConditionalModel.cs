@@ -58,9 +58,9 @@ namespace IxvoLio.Abp.LowCode.Resolvers
                     Fill(queryGroup.Groups, child);
                 }
 
-                // Groups with neither fields nor subgroups are dropped, so they add no empty
-                // brackets to the query.
-                if (queryGroup.Fields.Any() || queryGroup.Groups.Any())
+                // Groups left without conditions, also those whose subgroups are all empty, are
+                // dropped, so they add no empty brackets to the query.
+                if (child.ConditionalList.Any())
                 {
                     parent.ConditionalList.Add(new KeyValuePair<WhereType, IConditionalModel>(
                         parent.ConditionalList.Count == 0 ? WhereType.Null : queryGroup.Conjunction.ToWhereType(), child));
